@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.Phone.Scheduler;
 using Xunit;
 
@@ -36,13 +37,15 @@ namespace TORTimers.Tests
         }
 
         [Fact]
-        public void AnEmptyNameOrServerKeepsSaveHidden()
+        public void SaveStaysHiddenUntilEveryStepIsFilled()
         {
             string output = Run("pivot 1", "type txtName ", "enter", "pick lpClass Smuggler",
-                Add("Bob", "Smuggler", "Risha", "Slicing", "0:10:00", ""));
+                Add("Bob", "Smuggler", "Risha", "Slicing", "0:10:00", ""), "type txtServer Harbinger", "time tspTimer 0:00:00", "tap btnSave",
+                "time tspTimer 0:10:00", "pick lpClass Choose", "tap btnSave");
 
             Assert.Contains("error: no lpClass on the screen", output);
-            Assert.EndsWith("error: no btnSave on the screen\n", output);
+            Assert.Equal(3, Regex.Matches(output, "error: no btnSave on the screen").Count);
+            Assert.DoesNotContain("lpCompanion", Screens(output).Last());
             Assert.Empty(ScheduledActionService.GetActions<Alarm>());
             Assert.Equal("", ReadStore("saved-timers.txt"));
         }
