@@ -172,13 +172,15 @@ namespace PhoneStandIn
             DateTime end = from.AddSeconds(seconds);
             while (true)
             {
+                List<Alarm> alarms = ScheduledActionService.GetActions<Alarm>().ToList();
                 DateTime next = DispatcherTimer.Started.Select(t => t.Due)
-                    .Concat(ScheduledActionService.GetActions<Alarm>().Select(a => a.BeginTime).Where(b => b > from))
+                    .Concat(alarms.Select(a => a.BeginTime).Where(b => b > from))
                     .Append(end).Min();
-                if (next > DateTime.Now)
-                    Thread.Sleep(next - DateTime.Now);
+                TimeSpan delay = next - DateTime.Now;
+                if (delay > TimeSpan.Zero)
+                    Thread.Sleep(delay);
                 DateTime now = DateTime.Now;
-                foreach (Alarm alarm in ScheduledActionService.GetActions<Alarm>().Where(a => a.BeginTime > from && a.BeginTime <= now))
+                foreach (Alarm alarm in alarms.Where(a => a.BeginTime > from && a.BeginTime <= now))
                     Console.WriteLine("ALARM: " + alarm.Content.Replace("\n", " / ") + " (sound: " + alarm.Sound + ")");
                 from = now;
                 DispatcherTimer.TickDue(now);
