@@ -126,6 +126,10 @@ namespace TORTimers
             UpdateTimeLeftOnTimers();
 
             SetUpTimer();
+            // As in pivot_SelectionChanged, the refresh runs while the list page shows a running
+            // timer.
+            if (pivot.SelectedIndex == 0 && timerInfoList.Count > 0 && !isAllComplete)
+                dt.Start();
 
             // The ad control is taken out in OnNavigatedFrom, so it is added back only if it is
             // missing.
@@ -309,7 +313,8 @@ namespace TORTimers
             public string content { get; set; }
         }
         /// <summary>
-        /// Each line holds nine fields split by ']', in the order written by SaveList.
+        /// Each line holds nine fields split by ']', in the order written by SaveList, with "%5D"
+        /// and "%25" read back as ']' and '%'.
         /// </summary>
         private void LoadTimerInfoFromFile()
         {
@@ -326,8 +331,10 @@ namespace TORTimers
                     while ((line = reader.ReadLine()) != null)
                     {
                         string[] splitted = line.Split(']');
-                        // Index 7 is the fire time. It was written with DateTime.ToString, so it
-                        // is read back with the current culture.
+                        for (int j = 0; j < splitted.Length; j++)
+                            splitted[j] = splitted[j].Replace("%5D", "]").Replace("%25", "%");
+                        // Index 7 is the fire time. It is written in the round-trip format, which
+                        // parses the same in every culture.
                         DateTime fireTime = DateTime.Parse(splitted[7]);
                         // Timers still running go to the front of the list, and finished ones go
                         // to the end. Running timers therefore come out in reverse file order.
@@ -940,7 +947,8 @@ namespace TORTimers
         }
         /// <summary>
         /// Writes the whole list again from scratch, one line per timer with ']' between fields, in
-        /// the order LoadTimerInfoFromFile reads.
+        /// the order LoadTimerInfoFromFile reads. A '%' or ']' typed into a name is written as
+        /// "%25" or "%5D".
         /// </summary>
         private void SaveList()
         {
@@ -954,16 +962,15 @@ namespace TORTimers
                 foreach (TimerInfo ti in timerInfoList)
                 {
                     string line = "";
-                    line += ti.characterName + "]";
+                    line += ti.characterName.Replace("%", "%25").Replace("]", "%5D") + "]";
                     line += ti.classSelected + "]";
                     line += ti.companionSelected + "]";
                     line += ti.skillSelected + "]";
                     line += ti.timeSelected.ToString() + "]";
-                    line += ti.serverName + "]";
-                    line += ti.content + "]";
-                    // Uses the current culture format, the same one DateTime.Parse uses when
-                    // reading.
-                    line += ti.fireTime.ToString() + "]";
+                    line += ti.serverName.Replace("%", "%25").Replace("]", "%5D") + "]";
+                    line += ti.content.Replace("%", "%25").Replace("]", "%5D") + "]";
+                    // The round-trip format does not depend on the culture.
+                    line += ti.fireTime.ToString("o") + "]";
                     line += ti.timeLeft;
                     writer.WriteLine(line);
                 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Microsoft.Phone.Scheduler;
@@ -20,6 +21,15 @@ namespace TORTimers.Tests
             Assert.Contains("0: " + Ann + "0h:9m:58s\n1: " + Bob + "0h:0m:1s\n", screens[^5]);
             Assert.Contains("0: " + Ann + "0h:9m:58s\n1: " + Bob + "0h:0m:1s\n", screens[^2]);
             Assert.Contains("0: " + Ann + "0h:9m:54s\n1: " + Bob + "Complete\n", screens[^1]);
+        }
+
+        [Fact]
+        public void TimeLeftIsRefreshedFromTheLaunch()
+        {
+            Run("pivot 2", "pick lpUpdateTime 1", Add("Ann", "Trooper", "Yuun", "Diplomacy", "0:10:00", "Harbinger"));
+            string[] screens = Screens(Run("wait 2"));
+
+            Assert.Contains("0: " + Ann + "0h:9m:57s\n", screens[^1]);
         }
 
         [Fact]
@@ -53,6 +63,25 @@ namespace TORTimers.Tests
             Assert.Contains("TimerListBox: \n0: " + Ann + "0h:9m:57s\nadBasic", screens[3]);
             Assert.Contains("txtName: [Ann]\ntbClass: Class\nlpClass: <Trooper> Choose, Jedi Knight, Jedi Consular, Smuggler, Trooper\n", screens[4]);
             Assert.Equal("@Server: Harbinger@Character: Ann@Companion: Yuun@Skill: Diplomacy", ScheduledActionService.GetActions<Alarm>().Single().Name);
+        }
+
+        [Fact]
+        public void ARelaunchReadsTheTimersWhateverTheirNamesAndTheLanguageTheyWereSavedIn()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+                Run(Add("R2]D2", "Trooper", "Yuun", "Diplomacy", "0:10:00", "Harbinger]%5D"));
+                CultureInfo.CurrentCulture = new CultureInfo("en-US");
+                string[] screens = Screens(Run());
+
+                Assert.Contains("0: R2]D2 | Yuun | Diplomacy | Harbinger]%5D | 0h:9m:59s\n", screens[0]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
