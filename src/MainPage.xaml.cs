@@ -79,8 +79,8 @@ namespace TORTimers
             dt = new DispatcherTimer();
             // The picker holds strings such as "5", so the value is parsed. The number is passed
             // as the seconds part of the TimeSpan.
-            int mins = int.Parse((string)lpUpdateTime.SelectedItem);
-            dt.Interval = new TimeSpan(0, 0, 0, mins);
+            int seconds = int.Parse((string)lpUpdateTime.SelectedItem);
+            dt.Interval = new TimeSpan(0, 0, 0, seconds);
             // A new DispatcherTimer is made on every call. It only ticks after something calls
             // Start.
             dt.Tick += new EventHandler(dt_Tick);
